@@ -123,7 +123,7 @@ namespace ZalnoLio
 			InitializeComponent();
 
 			StaticSystem.SaveCWD();
-			bmpBack = new Bitmap(StaticSystem.GetCWD() + "\\shortback.bmp");
+			bmpBack = new Bitmap(System.IO.File.OpenRead(StaticSystem.GetCWD() + "\\shortback.bmp"));
 
 			this.BackgroundImage = bmpBack;
 			tabPOP3Server.BackgroundImage = bmpBack;

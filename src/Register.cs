@@ -41,7 +41,7 @@ namespace ZalnoLio
 			s = s.Replace("\\bin", "");
 			s = s.Replace("\\debug", "");
 			s = s.Replace("\\release", "");
-			Bitmap newBitmap = new Bitmap(s+"\\shortback.bmp");
+			Bitmap newBitmap = new Bitmap(System.IO.File.OpenRead(s+"\\shortback.bmp"));
 			this.BackgroundImage = newBitmap;
 
 		}

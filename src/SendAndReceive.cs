@@ -120,12 +120,12 @@ namespace ZalnoLio
 				
 				if (CheckFastSend==0)
 				{
-					Form1.CWMEIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Check.ico");
+					Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Check.ico");
 
 					Send();
 					Receive();
 		
-					Form1.CWMEIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Running.ico");
+					Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Running.ico");
 
 					CheckFastSend=StaticSystem.StrToInt(StaticSystem.GetRegValue("CheckPeriod"))*60;
 					if (CheckFastSend==0) CheckFastSend=600;
@@ -146,11 +146,11 @@ namespace ZalnoLio
 							{
 								LogText("SMTP EXT",false,"Sending immediately - mail in outbox?");
 
-								Form1.CWMEIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Check.ico");
+								Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Check.ico");
 
 								Send();
 		
-								Form1.CWMEIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Running.ico");
+								Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Running.ico");
 
 								LogText("SMTP EXT",false,"Finished sending immediately");
 							}
@@ -269,7 +269,7 @@ namespace ZalnoLio
 			}
 			if (arrEmails.Length>0)
 			{
-				Form1.CWMEIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\CheckOut.ico");
+				Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\CheckOut.ico");
 			}
 			for (int i=0;i<arrEmails.Length;i++)
 			{
@@ -337,7 +337,7 @@ namespace ZalnoLio
 			}
 			LogText("SMTP EXT",false,"All mail sent.");
 
-			Form1.CWMEIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Check.ico");
+			Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Check.ico");
 		}
 
 		public static bool SendEmail(string xSender,string xReceiver,string emailBody, bool sendDirect)
@@ -685,7 +685,7 @@ namespace ZalnoLio
 					{
 						if (iconset)
 						{
-							Form1.CWMEIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\CheckIn.ico");
+							Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\CheckIn.ico");
 							iconset=false;
 						}
 						StreamReader readEml=new StreamReader(incomingEmails[i]);
@@ -707,7 +707,7 @@ namespace ZalnoLio
 
 			if (!iconset)
 			{
-				Form1.CWMEIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Check.ico");
+				Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Check.ico");
 			}
 						
 
@@ -972,7 +972,7 @@ namespace ZalnoLio
 				ReadEmail test=(ReadEmail)emailsToGet[i];
 				if (test.todownload)
 				{
-					Form1.CWMEIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\CheckIn.ico");
+					Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\CheckIn.ico");
 
 					SendAMessage("POP3 EXT","RETR "+test.number,sktDestination);
 					Message=GetMessage(10,sktDestination);
@@ -1021,7 +1021,7 @@ namespace ZalnoLio
 							ParseReceivedEmail(emailtext);
 						}
 					}
-					Form1.CWMEIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Check.ico");
+					Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Check.ico");
 				}
 			}
 
