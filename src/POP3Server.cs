@@ -36,8 +36,8 @@ namespace ZalnoLio
 		public static bool OpenNewAccept = false;
 
 		/// <summary>
-		/// Shared by the accept callback, the receive callbacks and the check thread, with no
-		/// locking around adds and removes.
+		/// Shared by the accept callback, the receive callbacks and the check thread; adds and
+		/// removes lock it.
 		/// </summary>
 		public static ArrayList arrConns = new ArrayList();
 		public static ArrayList arrUsers;
@@ -140,9 +140,9 @@ namespace ZalnoLio
 		public void StartService()
 		{
 			if (ServiceStarted) {return;}
-			// HasClosed starts true, so StopService does not wait if the check thread has already
-			// ended.
-			HasClosed = true;
+			// The check thread sets HasClosed once it has closed every connection on shutdown, and
+			// StopService waits for that.
+			HasClosed = false;
 			IsClosing = false;
 
 			LoadSettings();
@@ -266,7 +266,7 @@ namespace ZalnoLio
 			}
 
 			// add connection object to arraylist
-			arrConns.Add(rsd);
+			lock (arrConns) {arrConns.Add(rsd);}
 
 			// Say welcome & move onto reading
 			if (!SendPOPMessage("+OK SELBELIX server ready.", acceptSock))
@@ -405,11 +405,14 @@ namespace ZalnoLio
 			// Shutdown is called before Close; on a socket that is already closed it throws.
 			rsd.acceptSocket.Shutdown(SocketShutdown.Both);
 			rsd.acceptSocket.Close();
-			int ci = arrConns.IndexOf(rsd);
-			if (ci > -1)
+			lock (arrConns)
 			{
-				LogText("POP3 INT", true, "Closed connection ("+rsd.ConnectionNumber.ToString()+").");
-				arrConns.RemoveAt(ci);
+				int ci = arrConns.IndexOf(rsd);
+				if (ci > -1)
+				{
+					LogText("POP3 INT", true, "Closed connection ("+rsd.ConnectionNumber.ToString()+").");
+					arrConns.RemoveAt(ci);
+				}
 			}
 		}
 	
@@ -552,15 +555,13 @@ namespace ZalnoLio
 				// One extra line is counted for the blank line that ends the headers, so TOP 5 2
 				// sends all headers, the blank line and two body lines.
 				int numlines = 1 + StaticSystem.StrToInt(Params[2]);
-				// The +OK is sent before the deleted check, so a deleted message gets both +OK and
-				// -ERR.
-				SendPOPMessage("+OK Data Follows.", rsd.acceptSocket);
 				messageData md = (messageData) rsd.messages[messageNum];
 
 				if (md.Deleted)
 				{
 					return SendPOPMessage("-ERR Message is deleted.", rsd.acceptSocket);
 				}
+				SendPOPMessage("+OK Data Follows.", rsd.acceptSocket);
 
 				// split into lines and count them out
 				string sm = md.GetMessageBody();

@@ -138,7 +138,7 @@ namespace ZalnoLio
                 // Cant start server as its already started!
                 return;
             }
-            HasClosed = true;
+            HasClosed = false;
             IsClosing = false;
 
             LoadSettings();
@@ -189,6 +189,7 @@ namespace ZalnoLio
                 smtpSocketData d = (smtpSocketData)arrConns[i];
                 LogText("SMTP INT", false, "Connection (" + d.ConnectionNumber.ToString() + ") closed on shutdown.");
                 KillConnection(d);
+                i--;
             }
             HasClosed = true;
         }
@@ -236,7 +237,7 @@ namespace ZalnoLio
                 LogText("SMTP INT", true, "Connection (" + NewSender.ConnectionNumber.ToString() + ") closed: maximum connections exceeded.");
             } else {
                 // Connected and OK, so store sender object
-                arrConns.Add(NewSender);
+                lock (arrConns) arrConns.Add(NewSender);
                 // issue the welcome message
                 if (!SendSMTPMessage("220 SELBELIX SMTP Mail Service Ready.", NewSender.acceptSocket)) {
                     KillConnection(NewSender);
@@ -350,10 +351,12 @@ namespace ZalnoLio
         {
             rsd.acceptSocket.Shutdown(SocketShutdown.Both);
             rsd.acceptSocket.Close();
-            int i = arrConns.IndexOf(rsd);
-            if (i > -1) {
-                LogText("SMTP INT", true, "Closed connection (" + rsd.ConnectionNumber.ToString() + ").");
-                arrConns.RemoveAt(i);
+            lock (arrConns) {
+                int i = arrConns.IndexOf(rsd);
+                if (i > -1) {
+                    LogText("SMTP INT", true, "Closed connection (" + rsd.ConnectionNumber.ToString() + ").");
+                    arrConns.RemoveAt(i);
+                }
             }
         }
 

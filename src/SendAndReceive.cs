@@ -1215,7 +1215,7 @@ namespace ZalnoLio
 				string outboxPath=StaticSystem.GetCWD()+"\\Outbox";
 				Form1.ForceExist("Outbox");
 				StreamWriter swout2=new StreamWriter(outboxPath+"\\"+fileName+".eml");
-				swout2.WriteLine("x-sender: <>");
+				swout2.WriteLine("x-sender: postmaster@defaultwebsitename");
 				swout2.WriteLine("x-receiver: "+ReceiverRecorded);
 				swout2.WriteLine("from: postmaster@defaultwebsitename");
 				swout2.WriteLine("to: "+ReceiverRecorded);
