@@ -247,9 +247,9 @@ namespace ZalnoLio
 			if (SelectedUser == 2) rbDeleteUND.Checked = true;
 			if (SelectedUser == 3) rbForwardUND.Checked = true;
 
-			cbForwardUNDTo.SelectedIndex = cbForwardUNDTo.FindStringExact(StaticSystem.GetRegValue("ForwardUNDTo"));
-
 			LoadUsers();
+
+			cbForwardUNDTo.SelectedIndex = cbForwardUNDTo.FindStringExact(StaticSystem.GetRegValue("ForwardUNDTo"));
 
 			LoadEmailList(lbTrusted, "trusted.dat");
 			LoadEmailList(lbJunkSenders, "junk.dat");
