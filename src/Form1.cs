@@ -1828,7 +1828,7 @@ namespace ZalnoLio
 
 				try
 				{
-					objDownload.DownloadFile("http://www.drarenor.example/Files/SELBELIX_man.pdf", HelpFile);
+					objDownload.DownloadFile(StaticSystem.GetRegValue("UpdateURL", "http://www.drarenor.example/Files/") + "SELBELIX_man.pdf", HelpFile);
 				}
 				catch (Exception error)
 				{
