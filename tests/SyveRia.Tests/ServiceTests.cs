@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 using ZalnoLio;
@@ -79,5 +81,27 @@ public class ServiceTests : Host
 		Assert.True(Answers(newPort));
 		Assert.False(Answers(pop3Port));
 		Assert.False(Answers(smtpPort));
+	}
+
+	[Fact]
+	public void ConnectionsEndingAtOnceAreAllClosed()
+	{
+		Set("SMTPConns", "100");
+		Set("POP3Conns", "100");
+		StartTray();
+		for (int round = 0; round < 10; round++)
+		{
+			List<LineClient> clients = new List<LineClient>();
+			for (int i = 0; i < 40; i++)
+			{
+				clients.Add(new LineClient(i % 2 == 0 ? smtpPort : pop3Port));
+				clients[i].Read();
+			}
+			Parallel.ForEach(clients, client => client.Dispose());
+		}
+
+		WaitFor(() => SMTPServer.arrConns.Count == 0 && POP3Server.arrConns.Count == 0);
+		Assert.True(Answers(smtpPort));
+		Assert.True(Answers(pop3Port));
 	}
 }
