@@ -26,7 +26,7 @@ namespace ZalnoLio
 		public string RecipientMatch = "";
 		public string HeaderMatch = "";
 		public string BodyMatch = "";
-		public CopyRuleAction Action = CopyRuleAction.SendCopyTo;
+		public CopyRuleAction Action = CopyRuleAction.NoAction;
 		public int ToUser = 0;
 	}
 }

@@ -248,8 +248,9 @@ namespace ZalnoLio
 			if (SelectedUser == 3) rbForwardUND.Checked = true;
 
 			LoadUsers();
-
 			cbForwardUNDTo.SelectedIndex = cbForwardUNDTo.FindStringExact(StaticSystem.GetRegValue("ForwardUNDTo"));
+
+			LoadUsers();
 
 			LoadEmailList(lbTrusted, "trusted.dat");
 			LoadEmailList(lbJunkSenders, "junk.dat");
