@@ -36,6 +36,17 @@ public class SendReceiveTests : Host
 	}
 
 	[Fact]
+	public void SendImmediatelyPicksUpNewOutboxMail()
+	{
+		Set("SendImmediate", "T");
+		StartTray();
+		WriteMail("Outbox", "out.eml", "x-sender: carol@outside.invalid\r\nx-receiver: bob@syveria.test\r\nSubject: now\r\n\r\nhi\r\n");
+
+		WaitFor(() => Mail("bob").Length == 1);
+		Assert.Empty(Mail("Outbox"));
+	}
+
+	[Fact]
 	public void WithAPasswordSetSendingTriesEhloFirst()
 	{
 		Set("SendViaUsername", "carol");

@@ -104,4 +104,22 @@ public class ServiceTests : Host
 		Assert.True(Answers(smtpPort));
 		Assert.True(Answers(pop3Port));
 	}
+
+	[Fact]
+	public void IdleConnectionsAreClosedAfterTheTimeout()
+	{
+		Set("POP3Timeout", "0");
+		Set("SMTPTimeout", "0");
+		StartTray();
+		using (LineClient pop3 = new LineClient(pop3Port))
+		using (LineClient smtp = new LineClient(smtpPort))
+		{
+			pop3.Read();
+			smtp.Read();
+			Assert.Null(pop3.Read());
+			Assert.Null(smtp.Read());
+		}
+		Assert.Matches(@"POP3 INT\.\.\.S\.\.\.Connection \(\d+\) timed out", Log());
+		Assert.Matches(@"SMTP INT\.\.\.S\.\.\.Connection \(\d+\) timed out", Log());
+	}
 }
