@@ -158,7 +158,7 @@ namespace ZalnoLio
             // Server socket creation
             smtpSocket = new Socket(smtpEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             smtpSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
-            smtpSocket.Bind(smtpEndPoint);
+            try { smtpSocket.Bind(smtpEndPoint); } catch (Exception) { smtpSocket.Close(); throw; }
             ServiceStarted = true;
 
             // Listen and Accept connection
@@ -172,7 +172,7 @@ namespace ZalnoLio
         public static void CheckThread()
         {
             while (!IsClosing) {
-                for (int i = 0; i < arrConns.Count; i++) {
+                lock (arrConns) for (int i = 0; i < arrConns.Count; i++) {
                     smtpSocketData d = (smtpSocketData)arrConns[i];
                     if (d.lastActivity < DateTime.Now.AddMinutes(-Timeout)) {
                         // Connection has timed out
@@ -185,7 +185,7 @@ namespace ZalnoLio
                 System.Threading.Thread.Sleep(2000);
             }
             // Close all connections
-            for (int i = 0; i < arrConns.Count; i++) {
+            lock (arrConns) for (int i = 0; i < arrConns.Count; i++) {
                 smtpSocketData d = (smtpSocketData)arrConns[i];
                 LogText("SMTP INT", false, "Connection (" + d.ConnectionNumber.ToString() + ") closed on shutdown.");
                 KillConnection(d);
@@ -304,6 +304,7 @@ namespace ZalnoLio
                 iRx = handle.EndReceive(ar);
             } catch (Exception) {
                 // Client Error.
+                KillConnection(readData);
                 return;
             }
             readData.lastActivity = DateTime.Now;
@@ -314,7 +315,7 @@ namespace ZalnoLio
                 readData.readString += Encoding.ASCII.GetString(readData.buffer, 0, iRx);
                 // Split the string into lines
                 int terminator = 0;
-                while (terminator > -1) {
+                while (terminator > -1 && keepGoing) {
                     terminator = readData.readString.IndexOf("\n");
                     if (terminator > -1) {
                         if (terminator > 0) {
@@ -334,10 +335,9 @@ namespace ZalnoLio
                 }
             } else {
                 if (readData.readString.Length > 1) {
-                    keepGoing = !ParseCommand(readData.readString, readData);
-                } else {
-                    keepGoing = false;
+                    ParseCommand(readData.readString, readData);
                 }
+                keepGoing = false;
             }
             if (keepGoing) {
                 readData.lastActivity = DateTime.Now;
@@ -349,7 +349,7 @@ namespace ZalnoLio
 
         public static void KillConnection(smtpSocketData rsd)
         {
-            rsd.acceptSocket.Shutdown(SocketShutdown.Both);
+            try { rsd.acceptSocket.Shutdown(SocketShutdown.Both); } catch (Exception) { }
             rsd.acceptSocket.Close();
             lock (arrConns) {
                 int i = arrConns.IndexOf(rsd);
@@ -511,7 +511,7 @@ namespace ZalnoLio
                             bool isinlist = false;
                             for (int i = 0; i < arrAttachments.Count; i++) {
                                 string check2 = (string)arrAttachments[i];
-                                if (System.Text.RegularExpressions.Regex.IsMatch(filename, check2.Replace("*", ".*"), System.Text.RegularExpressions.RegexOptions.IgnoreCase)) {
+                                if (System.Text.RegularExpressions.Regex.IsMatch(filename, "^" + System.Text.RegularExpressions.Regex.Escape(check2).Replace("\\*", ".*") + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) {
                                     isinlist = true;
                                     i = arrAttachments.Count; // force exit of loop
                                 }
@@ -557,7 +557,7 @@ namespace ZalnoLio
                     string ts = (string)list[i];
                     ts = ts.Trim().ToUpper();
                     search = search.Trim().ToUpper();
-                    if (System.Text.RegularExpressions.Regex.IsMatch(search, ts.Replace("*", ".*"), System.Text.RegularExpressions.RegexOptions.IgnoreCase)) {
+                    if (System.Text.RegularExpressions.Regex.IsMatch(search, "^" + System.Text.RegularExpressions.Regex.Escape(ts).Replace("\\*", ".*") + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) {
                         return i;
                     }
 
@@ -580,6 +580,7 @@ namespace ZalnoLio
                         return SendSMTPMessage("250 OK", rsd.acceptSocket);
                     }
                 }
+                if (command.StartsWith(".")) command = command.Substring(1);
                 rsd.emailString += command;
                 return true;
             }
@@ -611,8 +612,11 @@ namespace ZalnoLio
                 if (i > 0) from = from.Substring(0, i);
                 if (i == 0) from = "";
                 rsd.xSender = from;
-                // Setup accordingly if sender is local
-                for (int i2 = 0; i2 < arrUsers.Count; i2++) {
+                rsd.fromuser = null;
+                // Setup accordingly if sender is local: a local user's address, from this machine or the local network
+                byte[] peer = ((IPEndPoint)rsd.acceptSocket.RemoteEndPoint).Address.GetAddressBytes();
+                bool fromLocalNetwork = peer[0] == 127 || peer[0] == 10 || (peer[0] == 172 && (peer[1] & 0xF0) == 16) || (peer[0] == 192 && peer[1] == 168);
+                for (int i2 = 0; fromLocalNetwork && i2 < arrUsers.Count; i2++) {
                     UserDetails ud = (UserDetails)arrUsers[i2];
                     for (int j = 0; j < ud.arrEmails.Count; j++) {
                         string email = (string)ud.arrEmails[j];

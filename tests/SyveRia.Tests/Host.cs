@@ -152,13 +152,13 @@ public class Host : IDisposable
 /// <summary>A mail client's side of a POP3 or SMTP conversation, a line at a time.</summary>
 public class LineClient : IDisposable
 {
-	readonly TcpClient client;
+	public readonly TcpClient client;
 	readonly StreamReader reader;
 	readonly StreamWriter writer;
 
-	public LineClient(int port)
+	public LineClient(int port, string host = "127.0.0.1")
 	{
-		client = new TcpClient("127.0.0.1", port);
+		client = new TcpClient(host, port);
 		client.ReceiveTimeout = 10000;
 		reader = new StreamReader(client.GetStream());
 		writer = new StreamWriter(client.GetStream());

@@ -1,4 +1,7 @@
 using System.IO;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using Xunit;
 
 /// <summary>Job 11: a mail client on the SMTP port.</summary>
@@ -37,9 +40,12 @@ public class SmtpServerTests : Host
 			Assert.StartsWith("250", Send(smtp, "friend@outside.invalid", "alice@syveria.test",
 				"Subject: files\r\n\r\n------=_NextPart_1\r\nContent-Type: text/plain\r\n\r\nHello\r\n" +
 				"------=_NextPart_1\r\nContent-Disposition: attachment; filename=\"run.exe\"\r\n\r\nTVqQAAMAAAAEAAAA\r\n" +
-				"------=_NextPart_1\r\nContent-Disposition: attachment; filename=\"notes.txt\"\r\n\r\nbm90ZXM=\r\n------=_NextPart_1--"));
+				"------=_NextPart_1\r\nContent-Disposition: attachment; filename=\"notes.exe.txt\"\r\n\r\nbm90ZXM=\r\n------=_NextPart_1--\r\n..dotted line"));
 			Assert.StartsWith("250", Send(smtp, "spammer@junk.invalid", "alice@syveria.test", "Subject: buy\r\n\r\nbuy now"));
-			Assert.StartsWith("221", smtp.Say("QUIT"));
+			Assert.StartsWith("250", Send(smtp, "nospammer@junk.invalid", "bob@syveria.test", "Subject: not junk\r\n\r\nhi"));
+			// QUIT ends the session even with another command behind it in the same packet
+			Assert.StartsWith("221", smtp.Say("QUIT\r\nRSET"));
+			Assert.Null(smtp.Read());
 		}
 
 		WaitFor(() => Mail("alice").Length > 0);
@@ -49,7 +55,9 @@ public class SmtpServerTests : Host
 		Assert.Contains("The attachment \"run.exe\" was removed", mail);
 		Assert.DoesNotContain("TVqQAAMAAAAEAAAA", mail);
 		Assert.Contains("bm90ZXM=", mail);
-		Assert.Empty(Mail("bob"));
+		Assert.Contains("\r\n.dotted line", mail);
+		Assert.DoesNotContain("..dotted", mail);
+		WaitFor(() => Mail("bob").Length == 1);
 	}
 
 	[Fact]
@@ -69,6 +77,19 @@ public class SmtpServerTests : Host
 			Set("Relaying", "0");
 			Assert.StartsWith("250", Send(smtp, "bob@syveria.test", "someone@elsewhere.invalid", "Subject: out\r\n\r\nfrom bob"));
 		}
+
+		// from an address outside the local network, a local user's address does not make a local sender
+		foreach (NetworkInterface n in NetworkInterface.GetAllNetworkInterfaces())
+			foreach (UnicastIPAddressInformation u in n.GetIPProperties().UnicastAddresses)
+			{
+				byte[] b = u.Address.GetAddressBytes();
+				if (u.Address.AddressFamily != AddressFamily.InterNetwork || b[0] == 127 || b[0] == 10 || (b[0] == 172 && (b[1] & 0xF0) == 16) || (b[0] == 192 && b[1] == 168)) continue;
+				using (LineClient smtp = new LineClient(port, u.Address.ToString()))
+				{
+					smtp.Read();
+					Assert.StartsWith("550", Send(smtp, "bob@syveria.test", "someone@elsewhere.invalid", ""));
+				}
+			}
 
 		WaitFor(() => Mail("Outbox").Length == 2);
 		string all = (File.ReadAllText(Mail("Outbox")[0]) + File.ReadAllText(Mail("Outbox")[1])).Replace("\r", "");
