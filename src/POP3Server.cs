@@ -36,8 +36,8 @@ namespace ZalnoLio
 		public static bool OpenNewAccept = false;
 
 		/// <summary>
-		/// Shared by the accept callback, the receive callbacks and the check thread; adds and
-		/// removes lock it.
+		/// Shared by the accept callback, the receive callbacks and the check thread; adds,
+		/// removes and the check thread's scans lock it.
 		/// </summary>
 		public static ArrayList arrConns = new ArrayList();
 		public static ArrayList arrUsers;
@@ -169,8 +169,8 @@ namespace ZalnoLio
 			// socket to clear.
 			popSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 
-			// bind the listening sockets to the endpoints
-			popSocket.Bind(popEndPoint);
+			// bind the listening sockets to the endpoints; a port in use closes the socket again
+			try {popSocket.Bind(popEndPoint);} catch (System.Exception) {popSocket.Close(); throw;}
 
 			// Set before Listen, so a failure in Bind leaves the service marked as stopped.
 			ServiceStarted = true;
@@ -192,7 +192,7 @@ namespace ZalnoLio
 			while (!IsClosing)
 			{
 				// check timeouts
-				for (i=0; i < arrConns.Count; i++)
+				lock (arrConns) for (i=0; i < arrConns.Count; i++)
 				{
 					recSocketData rsd = (recSocketData) arrConns[i];
 					// A connection idle longer than Timeout minutes is closed; with Timeout 10, a
@@ -209,7 +209,7 @@ namespace ZalnoLio
 				}
 				Thread.Sleep(2000);
 			}
-			for (i=0; i < arrConns.Count; i++)
+			lock (arrConns) for (i=0; i < arrConns.Count; i++)
 			{
 				recSocketData rsd = (recSocketData) arrConns[i];
 				LogText("POP3 INT", false, "Connection ("+rsd.ConnectionNumber.ToString()+") closed on shutdown.");
@@ -289,8 +289,9 @@ namespace ZalnoLio
 			if (IsClosing) {return false;}
 
 			// Byte-stuffs a leading period so the client cannot read a data line as the
-			// end-of-data marker; a lone "." is left as is, which is how terminators are sent.
-			if (message.Length > 1 && message.Substring(0,1) == ".")
+			// end-of-data marker; a lone "." that is not data is left as is, which is how
+			// terminators are sent.
+			if (message.StartsWith(".") && (message.Length > 1 || IsData))
 			{
 				message = "." + message;
 			}
@@ -337,8 +338,8 @@ namespace ZalnoLio
 			}
 			catch(System.Exception)
 			{
-				// A failed EndReceive leaves the connection in arrConns; only the idle timeout
-				// removes it then.
+				// A failed EndReceive closes the connection.
+				KillConnection(rsd);
 				return;
 			}
 
@@ -353,8 +354,8 @@ namespace ZalnoLio
 					// we have a packet - look for a line feed
 					int i = rsd.readString.IndexOf("\n");
 
-					// if we've got the whole command
-					if (i > -1)
+					// while we've got a whole command
+					while (i > -1 && socketActive)
 					{
 						// process if not a blank line (cr)
 						if (i > 0)
@@ -371,6 +372,7 @@ namespace ZalnoLio
 						{
 							rsd.readString = "";
 						}
+						i = rsd.readString.IndexOf("\n");
 					}
 				
 					// if our socket is active
@@ -379,13 +381,10 @@ namespace ZalnoLio
 						rsd.acceptSocket.BeginReceive(rsd.buffer, 0, rsd.buffer.Length, 0, ReceiveDataCallback, (object) rsd );
 					}
 				}
-				else if (rsd.readString.Length > 1)
-				{
-					// process last command
-					socketActive = !ParseCommand(rsd.readString, rsd);
-				}
 				else
 				{
+					// process last command; the client has gone, so the connection closes
+					if (rsd.readString.Length > 1) {ParseCommand(rsd.readString, rsd);}
 					socketActive = false;
 				}
 
@@ -402,8 +401,8 @@ namespace ZalnoLio
 		public static void KillConnection(recSocketData rsd)
 		{
 
-			// Shutdown is called before Close; on a socket that is already closed it throws.
-			rsd.acceptSocket.Shutdown(SocketShutdown.Both);
+			// Shutdown is called before Close; on a socket that is already closed or reset it throws.
+			try {rsd.acceptSocket.Shutdown(SocketShutdown.Both);} catch (System.Exception) {}
 			rsd.acceptSocket.Close();
 			lock (arrConns)
 			{
@@ -577,7 +576,7 @@ namespace ZalnoLio
 
 					// Convert CR/CR line to CR/LF line
 					if (line == "") {LF = false;}
-					SendPOPMessage(line, rsd.acceptSocket);
+					SendPOPMessage(line, rsd.acceptSocket, true);
 
 					if (!LF)
 					{
@@ -733,7 +732,7 @@ namespace ZalnoLio
 				{
 					return false;
 				}
-				if (!SendPOPMessage(md.GetMessageBody(), rsd.acceptSocket, true))
+				if (!SendPOPMessage(md.GetMessageBody().Replace("\n.", "\n.."), rsd.acceptSocket, true))
 				{
 					return false;
 				}
@@ -829,9 +828,10 @@ namespace ZalnoLio
 
 						if (cr.HeaderMatch != "")
 						{
-							// The headers end at the first blank line; the body text starts with
-							// that blank line.
+							// The headers end at the first blank line, or with the mail when it has
+							// none; the body text starts with that blank line.
 							int l = emailBody.IndexOf("\r\n\r\n");
+							if (l < 0) {l = emailBody.Length;}
 							string h = emailBody.Substring(0, l);
 							if (h.ToUpper().IndexOf(cr.HeaderMatch.ToUpper()) == -1) {KeepGoing = false;}
 						}
@@ -839,6 +839,7 @@ namespace ZalnoLio
 						if (cr.BodyMatch != "")
 						{
 							int l = emailBody.IndexOf("\r\n\r\n");
+							if (l < 0) {l = emailBody.Length;}
 							string h = emailBody.Substring(l);
 							if (h.ToUpper().IndexOf(cr.BodyMatch.ToUpper()) == -1) {KeepGoing = false;}
 						}

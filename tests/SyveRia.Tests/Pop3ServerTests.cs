@@ -12,8 +12,8 @@ public class Pop3ServerTests : Host
 		Set("POP3Port", port.ToString());
 		Set("POP3Conns", "2");
 		Set("User0", "alice|secret|alice@syveria.test");
-		WriteMail("alice", "first.eml", "Subject: one\r\n\r\nline 1\r\nline 2\r\nline 3\r\n");
-		WriteMail("alice", "second.eml", "Subject: two\r\n\r\nsecond body\r\n");
+		WriteMail("alice", "first.eml", "Subject: one\r\n\r\n.\r\nline 2\r\nline 3\r\n");
+		WriteMail("alice", "second.eml", "Subject: two\r\n\r\nsecond body\r\n.\r\n.dot\r\nend\r\n");
 		StartTray();
 
 		using (LineClient pop = new LineClient(port))
@@ -42,9 +42,10 @@ public class Pop3ServerTests : Host
 
 			int first = uidl.IndexOf("first") < uidl.IndexOf("second") ? 1 : 2;
 			Assert.StartsWith("+OK", pop.Say("TOP " + first + " 1"));
-			Assert.Equal("Subject: one\n\nline 1\n", pop.ReadToDot());
+			// lines that begin with a dot go out with a second one
+			Assert.Equal("Subject: one\n\n..\n", pop.ReadToDot());
 			Assert.StartsWith("+OK", pop.Say("RETR " + (3 - first)));
-			Assert.Contains("second body", pop.ReadToDot());
+			Assert.Contains("second body\n..\n..dot\nend\n", pop.ReadToDot());
 
 			Assert.StartsWith("+OK", pop.Say("DELE " + first));
 			Assert.StartsWith("-ERR", pop.Say("TOP " + first + " 1"));

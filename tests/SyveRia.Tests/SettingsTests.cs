@@ -230,13 +230,14 @@ public class SettingsTests : Host
 			Field<ComboBox>(d, "cbFromUser").SelectedIndex = 1;
 			Field<ComboBox>(d, "cbAction").SelectedIndex = (int)CopyRuleAction.SendCopyTo;
 			Field<ComboBox>(d, "cbToUser").SelectedIndex = 1;
+			Type(d, "tbHeaderMatch", "subject: by");
 			Field<ListBox>(d, "lbRules").SelectedIndex = 0;
 			Call(d, "btnDeleteRule_Click");
 			Assert.Equal("When mail is received for alice, send a copy to bob", Field<ListBox>(d, "lbRules").Items[0]);
 			Click(d, "OK");
 		});
 		Call(form, "btnCopyMail_Click");
-		Assert.Equal("1|0|||||1|1", StaticSystem.GetRegValue("CopyRule0"));
+		Assert.Equal("1|0|||subject: by||1|1", StaticSystem.GetRegValue("CopyRule0"));
 		Assert.Equal("", StaticSystem.GetRegValue("CopyRule1"));
 
 		StartTray();
@@ -247,11 +248,16 @@ public class SettingsTests : Host
 			smtp.Say("RCPT TO:<alice@syveria.test>");
 			smtp.Say("DATA");
 			Assert.StartsWith("250", smtp.Say("Subject: by smtp\r\n\r\nhello\r\n."));
+			// a mail of headers alone has no blank line to end them
+			smtp.Say("MAIL FROM:<friend@outside.invalid>");
+			smtp.Say("RCPT TO:<alice@syveria.test>");
+			smtp.Say("DATA");
+			Assert.StartsWith("250", smtp.Say("Subject: by smtp, no body\r\n."));
 		}
 		WriteMail("drop", "in.eml", "From: friend@outside.invalid\r\nTo: alice@syveria.test\r\nSubject: by drop\r\n\r\nhello\r\n");
 		Form1.CheckMail(null, EventArgs.Empty);
 
-		WaitFor(() => Mail("bob").Length == 2);
-		Assert.Equal(2, Mail("alice").Length);
+		WaitFor(() => Mail("bob").Length == 3);
+		Assert.Equal(3, Mail("alice").Length);
 	}
 }
