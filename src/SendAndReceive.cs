@@ -279,11 +279,11 @@ namespace ZalnoLio
 					string sender=readMail.ReadLine();
 					string rcpt=readMail.ReadLine();
 					bool valid=true;
-					if (sender.Length<11) 
+					if (sender==null || sender.Length<11) 
 					{
 						valid=false;
 					}
-					if (rcpt.Length<13)
+					if (rcpt==null || rcpt.Length<13)
 					{
 						valid=false;
 					}
@@ -328,6 +328,10 @@ namespace ZalnoLio
 							LogText("SMTP EXT",false,"Unable to send e-mail from "+sender+" to "+rcpt);
 						}
 
+					}
+					else
+					{
+						readMail.Close();
 					}
 				}
 				catch(Exception e)
@@ -376,10 +380,10 @@ namespace ZalnoLio
 			{
 				try
 				{
-					IPHostToSend=Dns.Resolve("mail."+xReceiverDomain);
+					try {IPHostToSend=Dns.Resolve("mail."+xReceiverDomain);} catch (SocketException) {}
 					if (IPHostToSend==null)
 					{
-						IPHostToSend=Dns.Resolve("www."+xReceiverDomain);
+						try {IPHostToSend=Dns.Resolve("www."+xReceiverDomain);} catch (SocketException) {}
 					}
 					if (IPHostToSend==null)
 					{
@@ -489,7 +493,7 @@ namespace ZalnoLio
 						bool supportsAUTH=false;
 						while (!finishedGrabbing)
 						{
-							if (Message.Substring(3,1)=="-")
+							if (Message.Length>3 && Message.Substring(3,1)=="-")
 							{
 								Message=GetMessage(10,sktDestination);
 								LogText("SMTP EXT",true,Message);
@@ -632,7 +636,7 @@ namespace ZalnoLio
 					emailBody="";
 					atEnd=true;
 				}
-				SendAMessage("",toSend.Replace("\r",""),sktDestination);
+				SendAMessage("",toSend.Replace("\r",""),sktDestination,true);
 			}
 
 			/*****
@@ -981,9 +985,9 @@ namespace ZalnoLio
 					{
 						for (int j=emailsToGet.Count-1;j>=i;j--)
 						{
-							emailsToGet.RemoveAt(j);
-							i=emailsToGet.Count;
+							if (((ReadEmail)emailsToGet[j]).todownload) emailsToGet.RemoveAt(j);
 						}
+						i=emailsToGet.Count;
 					}
 					else if (!IsError(Message,true))
 					{
@@ -999,9 +1003,9 @@ namespace ZalnoLio
 								LogText("POP3 EXT",true,Message);
 								for (int j=emailsToGet.Count-1;j>=i;j--)
 								{
-									emailsToGet.RemoveAt(j);
-									i=emailsToGet.Count;
+									if (((ReadEmail)emailsToGet[j]).todownload) emailsToGet.RemoveAt(j);
 								}
+								i=emailsToGet.Count;
 								finishedEmail=true;
 								test.loaded=false;
 							}
@@ -1011,6 +1015,7 @@ namespace ZalnoLio
 							}
 							else
 							{
+								if (Message.StartsWith(".")) Message=Message.Substring(1);
 								emailtext+=Message+"\r\n";
 							}
 						}
@@ -1038,11 +1043,11 @@ namespace ZalnoLio
 				{
 					if (Closing)
 					{
-						return;
+						break;
 					}
 
 					ReadEmail countEmails=(ReadEmail)emailsToGet[i];
-					if (countEmails.ident!="")
+					if (countEmails.ident!="" && (countEmails.loaded || !countEmails.todownload))
 					{
 						arrCheckText=arrCheckText+countEmails.ident+"|";
 					}
@@ -1284,6 +1289,7 @@ namespace ZalnoLio
 		private static void QuitConnection(string LogText,Socket readSkt)
 		{
 			SendAMessage(LogText,"QUIT",readSkt);
+			readSkt.Close();
 		}
 
 		private static bool IsError(string response,bool POP3)
@@ -1308,7 +1314,7 @@ namespace ZalnoLio
 			{
 				return false;
 			}
-			if (response.Substring(0,1)=="5")
+			if (response.Substring(0,1)=="5" || response.Substring(0,1)=="4")
 			{
 				return true;
 			}
@@ -1342,10 +1348,11 @@ namespace ZalnoLio
 			return false;
 		}
 
-		private static bool SendAMessage(string LogType,string message,Socket theSkt)
+		private static bool SendAMessage(string LogType,string message,Socket theSkt,bool IsData=false)
 		{
 
-			if (message.Length>1)
+			// A line of mail data that is a lone "." is stuffed too; the end-of-data "." is not.
+			if (message.Length>1 || (IsData && message.Length>0))
 			{
 				if (message.Substring(0,1)==".")
 				{
@@ -1413,6 +1420,7 @@ namespace ZalnoLio
 			{
 				if (Closing)
 				{
+					QuitConnection("POP3 EXT",theSkt);
 					return "-FATAL ERROR: Closing down server";
 				}
 
@@ -1458,7 +1466,7 @@ namespace ZalnoLio
 				catch (Exception e)
 				{
 					NeedRestart=true;
-					SendAMessage("POP3 EXT","QUIT",theSkt);
+					QuitConnection("POP3 EXT",theSkt);
 					return "-FATAL Error receiving: "+e.Message;
 				}
 
@@ -1468,18 +1476,21 @@ namespace ZalnoLio
 					string returnstring;	 
 					
 					returnstring=System.Text.Encoding.ASCII.GetString(buffer, 0, ret);
-					int indPos=returnstring.IndexOf("\r\n");
-					if (indPos>-1)
-					{
-						holdLink=indPos+received.Length;
-					}
 					received+=returnstring;
+					// look for the line end in all that has come, as its CR and LF may arrive apart
+					holdLink=-1;
 					
 					timeToQuit=DateTime.Now.AddMinutes((double)timeouts);
+				}
+				else
+				{
+					QuitConnection("POP3 EXT",theSkt);
+					return "-FATAL Connection closed by the server";
 				}
 	
 				if (DateTime.Now>=timeToQuit)
 				{
+					QuitConnection("POP3 EXT",theSkt);
 					return "-FATAL Timed out waiting for response";
 				}
 			}

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -104,6 +105,35 @@ public class Host : IDisposable
 		int port = ((IPEndPoint)l.LocalEndpoint).Port;
 		l.Stop();
 		return port;
+	}
+
+	/// <summary>
+	/// A remote mail server for the error paths the program's own servers never take: it sends its
+	/// replies in turn, one for each line it reads (all the lines of a message after a 354), writes
+	/// each line end in a second packet, and a null reply hangs up.
+	/// </summary>
+	public static int Peer(params string[] replies)
+	{
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		new Thread(() =>
+		{
+			using (Socket s = listener.AcceptSocket())
+			{
+				StreamReader reader = new StreamReader(new NetworkStream(s));
+				foreach (string reply in replies)
+				{
+					if (reply == null) break;
+					s.Send(Encoding.ASCII.GetBytes(reply + "\r"));
+					Thread.Sleep(100);
+					s.Send(Encoding.ASCII.GetBytes("\n"));
+					string line = reader.ReadLine();
+					while (reply.StartsWith("354") && line != null && line != ".") line = reader.ReadLine();
+				}
+			}
+			listener.Stop();
+		}) { IsBackground = true }.Start();
+		return ((IPEndPoint)listener.LocalEndpoint).Port;
 	}
 
 	// ---- the settings window and its dialogs, driven as a user would ----

@@ -26,13 +26,47 @@ public class SendReceiveTests : Host
 	[Fact]
 	public void OutboxIsSentViaTheSmtpServerAtStart()
 	{
-		WriteMail("Outbox", "out.eml", "x-sender: carol@outside.invalid\r\nx-receiver: alice@syveria.test\r\nSubject: queued\r\n\r\n.leading dot\r\n");
+		WriteMail("Outbox", "out.eml", "x-sender: carol@outside.invalid\r\nx-receiver: alice@syveria.test\r\nSubject: queued\r\n\r\n.leading dot\r\n.\r\nafter the dot\r\n");
 		StartTray();
 
 		Assert.Empty(Mail("Outbox"));
 		string mail = File.ReadAllText(Mail("alice")[0]);
-		Assert.Contains("Subject: queued", mail);
+		Assert.Contains("Subject: queued\r\n\r\n.leading dot\r\n.\r\nafter the dot", mail);
 		Assert.Contains("E-mail sent from carol@outside.invalid to alice@syveria.test", Log());
+	}
+
+	[Fact]
+	public void MailIsSentStraightToADomainWithNoMailHost()
+	{
+		Set("SMTPPort", "25");
+		Set("User1", "bob|pw|bob@localhost");
+		Set("SendViaServer", "");
+		WriteMail("Outbox", "out.eml", "x-sender: carol@outside.invalid\r\nx-receiver: bob@localhost\r\n\r\nhi\r\n");
+		StartTray();
+
+		Assert.Empty(Mail("Outbox"));
+		Assert.Single(Mail("bob"));
+	}
+
+	[Fact]
+	public void ATemporaryFailureKeepsTheMailInTheOutbox()
+	{
+		Set("SendViaPort", Peer("220 peer", "250 hello", "451 try again later", "250 ok", "354 go on", "250 queued", "221 bye").ToString());
+		WriteMail("Outbox", "out.eml", "x-sender: carol@outside.invalid\r\nx-receiver: dave@elsewhere.invalid\r\n\r\nhi\r\n");
+		StartTray();
+
+		Assert.Contains("451 try again later", Log());
+		Assert.Single(Mail("Outbox"));
+	}
+
+	[Fact]
+	public void AServerThatHangsUpEndsTheSend()
+	{
+		Set("SendViaPort", Peer("220 peer", null).ToString());
+		WriteMail("Outbox", "out.eml", "x-sender: carol@outside.invalid\r\nx-receiver: dave@elsewhere.invalid\r\n\r\nhi\r\n");
+		StartTray();
+
+		Assert.Single(Mail("Outbox"));
 	}
 
 	[Fact]
@@ -84,6 +118,18 @@ public class SendReceiveTests : Host
 		Assert.Single(Mail("bob"));
 		Assert.Single(Mail("remote"));
 		Assert.True(File.Exists(Path.Combine(Dir, "127.0.0.1.prev")));
+	}
+
+	[Fact]
+	public void AMessageThatFailedToArriveIsNotRecordedAsSeen()
+	{
+		int peer = Peer("+OK ready", "+OK", "+OK", "+OK 2 40", "+OK\r\n1 lost\r\n2 kept\r\n.", "-ERR not now",
+			"+OK\r\nTo: bob@syveria.test\r\n\r\n..dot\r\n.", "+OK bye");
+		Set("POP3Conn0", "Peer|127.0.0.1|" + peer + "|remote|pw|T");
+		StartTray();
+
+		Assert.Equal("kept", File.ReadAllText(Path.Combine(Dir, "127.0.0.1.prev")));
+		Assert.Contains("\r\n.dot\r\n", File.ReadAllText(Mail("bob")[0]));
 	}
 
 	[Fact]
