@@ -365,7 +365,7 @@ namespace ZalnoLio
 			{
 				POP3Connection NewPOP3Connection = (POP3Connection)arrPOP3Connections[i];
 				ListViewItem lvNewItem = new ListViewItem(NewPOP3Connection.POP3Server);
-				lvNewItem.SubItems.Add(NewPOP3Connection.Description);
+				lvNewItem.SubItems.Add(NewPOP3Connection.Username);
 				lvPOP3Servers.Items.Add(lvNewItem);
 			}
 		}
@@ -2147,6 +2147,9 @@ namespace ZalnoLio
 			objSF.Alignment = StringAlignment.Center;
 			objSF.LineAlignment = StringAlignment.Center;
 			e.Graphics.DrawString(tabControl1.TabPages[e.Index].Text, e.Font, myFore, e.Bounds, objSF);
+			myBack.Dispose();
+			myFore.Dispose();
+			objSF.Dispose();
 
 			e.DrawFocusRectangle();
 		}
@@ -2252,9 +2255,11 @@ namespace ZalnoLio
 
 		private bool GetStartUp()
 		{
-			RegistryKey MyReg = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+			RegistryKey MyReg = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
 
-			if (MyReg.GetValue("SyveRia", "").ToString() != "") return true; else return false;
+			bool IsSet = MyReg.GetValue("SyveRia", "").ToString() != "";
+			MyReg.Close();
+			return IsSet;
 		} 
 		
 		private void SetStartUp(bool start)
@@ -2269,6 +2274,7 @@ namespace ZalnoLio
 
 			RegistryKey MyReg2 = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 			MyReg2.DeleteValue("SyveRia", false);
+			MyReg2.Close();
 		} 
 
 		private void btnBrowseDropFolder_Click(object sender, System.EventArgs e)

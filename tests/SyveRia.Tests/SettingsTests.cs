@@ -61,7 +61,7 @@ public class SettingsTests : Host
 		Assert.True(Field<CheckBox>(form, "chKeepCopy").Checked);
 		Tab(form, "tabPOP3Client");
 		accounts = Field<ListView>(form, "lvPOP3Servers");
-		Assert.Equal("Work", accounts.Items[0].SubItems[1].Text);
+		Assert.Equal("me", accounts.Items[0].SubItems[1].Text);
 		accounts.Items[0].Selected = true;
 		When("MessageBoxForm", m => Click(m, "Yes"));
 		Call(form, "btnRemoveAccount_Click");
