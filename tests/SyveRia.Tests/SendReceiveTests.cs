@@ -76,8 +76,9 @@ public class SendReceiveTests : Host
 		StartTray();
 		WriteMail("Outbox", "out.eml", "x-sender: carol@outside.invalid\r\nx-receiver: bob@syveria.test\r\nSubject: now\r\n\r\nhi\r\n");
 
-		WaitFor(() => Mail("bob").Length == 1);
-		Assert.Empty(Mail("Outbox"));
+		// the mail reaches bob's folder before it leaves the Outbox
+		WaitFor(() => Mail("Outbox").Length == 0);
+		Assert.Single(Mail("bob"));
 	}
 
 	[Fact]
