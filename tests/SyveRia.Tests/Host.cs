@@ -182,7 +182,7 @@ public class Host : IDisposable
 /// <summary>A mail client's side of a POP3 or SMTP conversation, a line at a time.</summary>
 public class LineClient : IDisposable
 {
-	public readonly TcpClient client;
+	readonly TcpClient client;
 	readonly StreamReader reader;
 	readonly StreamWriter writer;
 

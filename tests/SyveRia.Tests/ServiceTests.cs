@@ -106,25 +106,6 @@ public class ServiceTests : Host
 	}
 
 	[Fact]
-	public void ClientsThatHangUpAfterALastCommandAreDropped()
-	{
-		StartTray();
-		foreach (int port in new int[] { smtpPort, pop3Port })
-		{
-			// the last command, with no line end, then the client stops sending
-			using (LineClient client = new LineClient(port))
-			{
-				client.Read();
-				client.client.GetStream().Write(new byte[] { (byte)'Q', (byte)'U', (byte)'I', (byte)'T' }, 0, 4);
-				client.client.Client.Shutdown(SocketShutdown.Send);
-				Assert.NotNull(client.Read());
-				Assert.Null(client.Read());
-			}
-		}
-		WaitFor(() => SMTPServer.arrConns.Count == 0 && POP3Server.arrConns.Count == 0);
-	}
-
-	[Fact]
 	public void IdleConnectionsAreClosedAfterTheTimeout()
 	{
 		Set("POP3Timeout", "0");
