@@ -4,7 +4,6 @@ using System.Threading;
 using System.Net;
 using System.Net.Sockets;
 using System.IO;
-using System.Windows;
 using System.Windows.Forms;
 
 namespace ZalnoLio
@@ -45,14 +44,10 @@ namespace ZalnoLio
 
 			NeedRestart=false;
 
-			arrPOP3Connections=new ArrayList();
 			LoadSettings();
 
-            
-      			buffer.Initialize();
+			buffer.Initialize();
 			Closing = false;
-
-			LoadSettings();
 		    
 			thd=new Thread(new ThreadStart(ServiceMain));
 			if (thd==null)
@@ -112,13 +107,13 @@ namespace ZalnoLio
 
 		public static void ServiceMain()
 		{
-			int CheckFastSend=0;
+			int SecondsToNextCheck=0;
 			int DelayToSendNew=0;
 
 			while (!Closing)
 			{
 				
-				if (CheckFastSend==0)
+				if (SecondsToNextCheck==0)
 				{
 					Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Check.ico");
 
@@ -127,8 +122,8 @@ namespace ZalnoLio
 		
 					Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Running.ico");
 
-					CheckFastSend=StaticSystem.StrToInt(StaticSystem.GetRegValue("CheckPeriod"))*60;
-					if (CheckFastSend==0) CheckFastSend=600;
+					SecondsToNextCheck=StaticSystem.StrToInt(StaticSystem.GetRegValue("CheckPeriod"))*60;
+					if (SecondsToNextCheck==0) SecondsToNextCheck=600;
 				
 				}
 
@@ -166,7 +161,7 @@ namespace ZalnoLio
 				}
 
 				Thread.Sleep(1000);
-				CheckFastSend--;
+				SecondsToNextCheck--;
 			}
 
 			Closed=true;
@@ -663,7 +658,7 @@ namespace ZalnoLio
 
         public static void Receive()
 		{
-			bool iconset=true;
+			bool iconUnchanged=true;
 			LogText("POP3 EXT",false,"Receiving mail...");
 			for (int i=0;i<arrPOP3Connections.Count;i++)
 			{
@@ -687,10 +682,10 @@ namespace ZalnoLio
 
 					for (int i=0;i<incomingEmails.Length;i++)
 					{
-						if (iconset)
+						if (iconUnchanged)
 						{
 							Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\CheckIn.ico");
-							iconset=false;
+							iconUnchanged=false;
 						}
 						StreamReader readEml=new StreamReader(incomingEmails[i]);
 						string emailtext=readEml.ReadToEnd();
@@ -709,7 +704,7 @@ namespace ZalnoLio
 			}
 			LogText("POP3 EXT",false,"All mail received");
 
-			if (!iconset)
+			if (!iconUnchanged)
 			{
 				Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\Check.ico");
 			}
@@ -719,28 +714,28 @@ namespace ZalnoLio
 
 		private static void CollectEmail(POP3Connection pop3conn)
 		{
-			ArrayList arrPrevFilesLoaded=new ArrayList();
-			string[] arrPrevFiles=null;
+			ArrayList arrPrevIdentsLoaded=new ArrayList();
+			string[] arrPrevIdents=null;
 
-			Stream filesource;
-			StreamReader secondsource;
+			Stream prevFile;
+			StreamReader prevReader;
 			try
 			{
-				secondsource=new StreamReader(StaticSystem.GetCWD()+"\\"+pop3conn.POP3Server.Replace("\\","")+".prev");
+				prevReader=new StreamReader(StaticSystem.GetCWD()+"\\"+pop3conn.POP3Server.Replace("\\","")+".prev");
 
-				String secondtext = secondsource.ReadToEnd();
-				secondsource.Close();
+				String prevText = prevReader.ReadToEnd();
+				prevReader.Close();
 
-				arrPrevFiles=secondtext.Split('|');
+				arrPrevIdents=prevText.Split('|');
 
-				for (int i=0;i<arrPrevFiles.Length;i++)
+				for (int i=0;i<arrPrevIdents.Length;i++)
 				{
-					arrPrevFilesLoaded.Add(arrPrevFiles[i]);
+					arrPrevIdentsLoaded.Add(arrPrevIdents[i]);
 				}
 			}
 			catch (System.Exception)
 			{
-				arrPrevFiles=null;
+				arrPrevIdents=null;
 			}
 		
 			Socket sktDestination;
@@ -944,13 +939,13 @@ namespace ZalnoLio
 							string ident=emailfound[1];
 							bool todownload=true;
 							
-							for (int j=0;j<arrPrevFilesLoaded.Count;j++)
+							for (int j=0;j<arrPrevIdentsLoaded.Count;j++)
 							{
-								string sc=(string)arrPrevFilesLoaded[j];
+								string sc=(string)arrPrevIdentsLoaded[j];
 								if (sc==ident)
 								{
 									todownload=false;
-									j=arrPrevFilesLoaded.Count;
+									j=arrPrevIdentsLoaded.Count;
 								}
 							}
 					
@@ -973,12 +968,12 @@ namespace ZalnoLio
 					return;
 				}
 
-				ReadEmail test=(ReadEmail)emailsToGet[i];
-				if (test.todownload)
+				ReadEmail email=(ReadEmail)emailsToGet[i];
+				if (email.todownload)
 				{
 					Form1.SELBELIXIcon.Icon = new System.Drawing.Icon(StaticSystem.GetCWD()+"\\CheckIn.ico");
 
-					SendAMessage("POP3 EXT","RETR "+test.number,sktDestination);
+					SendAMessage("POP3 EXT","RETR "+email.number,sktDestination);
 					Message=GetMessage(10,sktDestination);
 					LogText("POP3 EXT",true,Message);
 					if (IsFatalError(Message))
@@ -992,7 +987,7 @@ namespace ZalnoLio
 					else if (!IsError(Message,true))
 					{
 						string emailtext="";
-						test.loaded=true;
+						email.loaded=true;
 						bool finishedEmail=false;
 						while (!finishedEmail)
 						{
@@ -1007,7 +1002,7 @@ namespace ZalnoLio
 								}
 								i=emailsToGet.Count;
 								finishedEmail=true;
-								test.loaded=false;
+								email.loaded=false;
 							}
 							else if (Message==".")
 							{
@@ -1019,7 +1014,7 @@ namespace ZalnoLio
 								emailtext+=Message+"\r\n";
 							}
 						}
-						if (test.loaded)
+						if (email.loaded)
 						{
 							LogText("POP3 EXT",true,"<data>");
 					
@@ -1034,10 +1029,10 @@ namespace ZalnoLio
 			try
 			{
 				
-				filesource = File.Create(StaticSystem.GetCWD()+"\\"+pop3conn.POP3Server.Replace("\\","")+".prev");
-				StreamWriter sw1 = new StreamWriter(filesource); 
+				prevFile = File.Create(StaticSystem.GetCWD()+"\\"+pop3conn.POP3Server.Replace("\\","")+".prev");
+				StreamWriter sw1 = new StreamWriter(prevFile); 
 		
-				string arrCheckText="";
+				string newPrevText="";
 
 				for (int i=0;i<emailsToGet.Count;i++)
 				{
@@ -1046,18 +1041,18 @@ namespace ZalnoLio
 						break;
 					}
 
-					ReadEmail countEmails=(ReadEmail)emailsToGet[i];
-					if (countEmails.ident!="" && (countEmails.loaded || !countEmails.todownload))
+					ReadEmail email=(ReadEmail)emailsToGet[i];
+					if (email.ident!="" && (email.loaded || !email.todownload))
 					{
-						arrCheckText=arrCheckText+countEmails.ident+"|";
+						newPrevText=newPrevText+email.ident+"|";
 					}
 				}
-				if (arrCheckText.Length>1)
+				if (newPrevText.Length>1)
 				{
-					arrCheckText=arrCheckText.Substring(0,arrCheckText.Length-1);
+					newPrevText=newPrevText.Substring(0,newPrevText.Length-1);
 				}
 
-				sw1.Write(arrCheckText);
+				sw1.Write(newPrevText);
 				sw1.Flush();
 				sw1.Close();
 			}
@@ -1074,12 +1069,12 @@ namespace ZalnoLio
 						return;
 					}
 
-					ReadEmail test=(ReadEmail)emailsToGet[i];
-					if (test.loaded || !test.todownload)
+					ReadEmail email=(ReadEmail)emailsToGet[i];
+					if (email.loaded || !email.todownload)
 					{
 					
 						//after getting email delete it from server.
-						SendAMessage("POP3 EXT","DELE "+test.number,sktDestination);
+						SendAMessage("POP3 EXT","DELE "+email.number,sktDestination);
 						Message=GetMessage(10,sktDestination);
 						LogText("POP3 EXT",true,Message);
 					}
@@ -1104,7 +1099,7 @@ namespace ZalnoLio
 				sw2.Close();
 			}
 
-			string ReceiverRecorded="";
+			string SenderRecorded="";
 			bool foundReceiver=false;
 			string[] arrLines=emailtext.Split('\n');
 			for (int i=0;i<arrLines.Length;i++)
@@ -1183,12 +1178,12 @@ namespace ZalnoLio
 						}
 					}
 				}
-				if (ln.Length>6 && ReceiverRecorded=="")
+				if (ln.Length>6 && SenderRecorded=="")
 				{
 					if (ln.Substring(0,5).ToUpper()=="FROM:")
 					{
-						ReceiverRecorded=ln.Substring(5);
-						ReceiverRecorded=TidyEmail(ReceiverRecorded);
+						SenderRecorded=ln.Substring(5);
+						SenderRecorded=TidyEmail(SenderRecorded);
 					}
 				}
 			}
@@ -1221,9 +1216,9 @@ namespace ZalnoLio
 				Form1.ForceExist("Outbox");
 				StreamWriter swout2=new StreamWriter(outboxPath+"\\"+fileName+".eml");
 				swout2.WriteLine("x-sender: postmaster@defaultwebsitename");
-				swout2.WriteLine("x-receiver: "+ReceiverRecorded);
+				swout2.WriteLine("x-receiver: "+SenderRecorded);
 				swout2.WriteLine("from: postmaster@defaultwebsitename");
-				swout2.WriteLine("to: "+ReceiverRecorded);
+				swout2.WriteLine("to: "+SenderRecorded);
 				swout2.WriteLine ("Subject: Delivery Status Notification (Failure)");
 				swout2.WriteLine ("This is an automatically generated delivery status notification.");
 				swout2.WriteLine ("");
@@ -1236,7 +1231,7 @@ namespace ZalnoLio
 				swout2.Flush();
 				swout2.Close();
 			}
-			if (!SMTPServer.OKToReceive("",ReceiverRecorded,ref emailtext,false))
+			if (!SMTPServer.OKToReceive("",SenderRecorded,ref emailtext,false))
 			{
 				return;
 			}
@@ -1246,18 +1241,18 @@ namespace ZalnoLio
 
 				string theAccount=(string)arrAccounts[a];
 				string[] accountSplit=theAccount.Split('|');
-				int ansysern=POP3Server.FindUser(accountSplit[0]);
-				if (ansysern>-1)
+				int userIndex=POP3Server.FindUser(accountSplit[0]);
+				if (userIndex>-1)
 				{
-					CopyRuleAction applysother=POP3Server.CopyActions(ref ansysern,ReceiverRecorded,accountSplit[1],CopyRuleEvent.OnMailReceived,emailtext);
-					UserDetails anNewUser=(UserDetails)POP3Server.arrUsers[ansysern];
-					switch(applysother)
+					CopyRuleAction copyAction=POP3Server.CopyActions(ref userIndex,SenderRecorded,accountSplit[1],CopyRuleEvent.OnMailReceived,emailtext);
+					UserDetails copyUser=(UserDetails)POP3Server.arrUsers[userIndex];
+					switch(copyAction)
 					{
 						case CopyRuleAction.SendCopyTo:
-							arrAccounts.Add(anNewUser.Username+"|<auto-forward>");
+							arrAccounts.Add(copyUser.Username+"|<auto-forward>");
 							break;
 						case CopyRuleAction.SendOriginalTo:
-							arrAccounts.Add(anNewUser.Username+"|<auto-forward>");
+							arrAccounts.Add(copyUser.Username+"|<auto-forward>");
 							arrAccounts.RemoveAt(a);
 							a--;
 							num--;
@@ -1277,18 +1272,18 @@ namespace ZalnoLio
 				string[] accountSplit=account.Split('|');
 
 				string fileName=DateTime.Now.Ticks.ToString("X")+i.ToString();
-				string archivePath=StaticSystem.GetCWD()+"\\"+accountSplit[0];
+				string userPath=StaticSystem.GetCWD()+"\\"+accountSplit[0];
 				Form1.ForceExist(accountSplit[0]);
-				StreamWriter sw2=new StreamWriter(archivePath+"\\"+fileName+".eml");
+				StreamWriter sw2=new StreamWriter(userPath+"\\"+fileName+".eml");
 				sw2.Write(emailtext);
 				sw2.Flush();
 				sw2.Close();
 			}
 		}
 
-		private static void QuitConnection(string LogText,Socket readSkt)
+		private static void QuitConnection(string LogType,Socket readSkt)
 		{
-			SendAMessage(LogText,"QUIT",readSkt);
+			SendAMessage(LogType,"QUIT",readSkt);
 			readSkt.Close();
 		}
 
@@ -1366,9 +1361,7 @@ namespace ZalnoLio
 			}
 			message=message+"\r\n";
 
-			System.Byte[] bufferToSend = new System.Byte[message.Length];
-
-			bufferToSend = System.Text.Encoding.ASCII.GetBytes(message.ToCharArray());
+			byte[] bufferToSend = System.Text.Encoding.ASCII.GetBytes(message);
 
 			
 
@@ -1379,7 +1372,7 @@ namespace ZalnoLio
 				theSkt.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.SendTimeout,60000);
 	    
 				// Send the message.
-				if (theSkt.Send(bufferToSend,0,bufferToSend.Length,0)>0)
+				if (theSkt.Send(bufferToSend,0,bufferToSend.Length,SocketFlags.None)>0)
 				{
 					if (LogType!="")
 					{
@@ -1409,11 +1402,11 @@ namespace ZalnoLio
 
 		private static string GetMessage(int timeouts,Socket theSkt)
 		{
-			DateTime timeToQuit=DateTime.Now.AddMinutes((double)timeouts);
+			DateTime timeToQuit=DateTime.Now.AddMinutes(timeouts);
 
 			int ret;
 
-			int holdLink=-1;
+			int lineEnd=-1;
 
 			string ReturnMessage;
 			while (true)
@@ -1424,32 +1417,32 @@ namespace ZalnoLio
 					return "-FATAL ERROR: Closing down server";
 				}
 
-				if (holdLink>-2)
+				if (lineEnd>-2)
 				{
-					if (holdLink==-1)
+					if (lineEnd==-1)
 					{
-						holdLink=received.IndexOf("\r\n");
+						lineEnd=received.IndexOf("\r\n");
 					}
 	
-					if (holdLink==0)
+					if (lineEnd==0)
 					{
 						received=received.Substring(2);
 						return "";
 					}
-					else if (holdLink>0)
+					else if (lineEnd>0)
 					{
-						ReturnMessage=received.Substring(0,holdLink);
-						if (holdLink>=received.Length-2)
+						ReturnMessage=received.Substring(0,lineEnd);
+						if (lineEnd>=received.Length-2)
 						{
 							received="";
 						}
 						else
 						{
-							received=received.Substring(holdLink+2);
+							received=received.Substring(lineEnd+2);
 						}
 						return ReturnMessage;
 					}
-					holdLink=-2;
+					lineEnd=-2;
 				}
 
 				
@@ -1460,7 +1453,7 @@ namespace ZalnoLio
 				{
 					theSkt.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.ReceiveTimeout,60000);
 
-					ret=theSkt.Receive(buffer,0,buffer.Length,0);
+					ret=theSkt.Receive(buffer,0,buffer.Length,SocketFlags.None);
 
 				}
 				catch (Exception e)
@@ -1473,14 +1466,11 @@ namespace ZalnoLio
 				if (ret > 0)
 				{
 					
-					string returnstring;	 
-					
-					returnstring=System.Text.Encoding.ASCII.GetString(buffer, 0, ret);
-					received+=returnstring;
+					received+=System.Text.Encoding.ASCII.GetString(buffer, 0, ret);
 					// look for the line end in all that has come, as its CR and LF may arrive apart
-					holdLink=-1;
+					lineEnd=-1;
 					
-					timeToQuit=DateTime.Now.AddMinutes((double)timeouts);
+					timeToQuit=DateTime.Now.AddMinutes(timeouts);
 				}
 				else
 				{
