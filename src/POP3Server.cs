@@ -51,7 +51,7 @@ namespace ZalnoLio
 
 		private void LoadSettings()
 		{
-			// Falls back to 110 connections' port, 10 connections and a 10 minute idle timeout
+			// Falls back to port 110, 10 connections and a 10 minute idle timeout
 			// when the registry values are absent.
 			POP3Port		= StaticSystem.StrToInt(StaticSystem.GetRegValue("POP3Port", "110"));
 			MaxConns		= StaticSystem.StrToInt(StaticSystem.GetRegValue("POP3Conns", "10"));
@@ -179,7 +179,7 @@ namespace ZalnoLio
 			popSocket.Listen(5);
 
 			// setup an accept callback
-			popSocket.BeginAccept(new AsyncCallback(AcceptConnectionCallback.Invoke), popSocket);
+			popSocket.BeginAccept(AcceptConnectionCallback, popSocket);
 
 			// spawn a thread
 			checkThread = new Thread(new ThreadStart(CheckThread));
@@ -275,7 +275,7 @@ namespace ZalnoLio
 				return;
 			}
 
-			acceptSock.BeginReceive(rsd.buffer, 0, rsd.buffer.Length, 0, ReceiveDataCallback, rsd);
+			acceptSock.BeginReceive(rsd.buffer, 0, rsd.buffer.Length, SocketFlags.None, ReceiveDataCallback, rsd);
 		}
 	
 		public bool SendPOPMessage(string message, Socket writeSocket)
@@ -303,7 +303,7 @@ namespace ZalnoLio
 			int result;
 			try
 			{
-				result = writeSocket.Send(SendBytes, 0, SendBytes.Length, 0);
+				result = writeSocket.Send(SendBytes, 0, SendBytes.Length, SocketFlags.None);
 			}
 			catch(System.Exception){result=0;}
 
@@ -378,7 +378,7 @@ namespace ZalnoLio
 					// if our socket is active
 					if (socketActive)
 					{
-						rsd.acceptSocket.BeginReceive(rsd.buffer, 0, rsd.buffer.Length, 0, ReceiveDataCallback, (object) rsd );
+						rsd.acceptSocket.BeginReceive(rsd.buffer, 0, rsd.buffer.Length, SocketFlags.None, ReceiveDataCallback, rsd);
 					}
 				}
 				else
@@ -568,17 +568,17 @@ namespace ZalnoLio
 
 				// Lines are not counted until the first blank line, so headers never count against
 				// the line limit.
-				bool LF = true;
+				bool InHeaders = true;
 
 				for (int i=0; i < lines.Length; i++)
 				{
 					string line = lines[i].Replace("\r", "");
 
-					// Convert CR/CR line to CR/LF line
-					if (line == "") {LF = false;}
+					// the first blank line ends the headers
+					if (line == "") {InHeaders = false;}
 					SendPOPMessage(line, rsd.acceptSocket, true);
 
-					if (!LF)
+					if (!InHeaders)
 					{
 						numlines--;
 						if (numlines == 0) {i = lines.Length;}
@@ -597,18 +597,18 @@ namespace ZalnoLio
 				
 				if (Params.Length > 1)
 				{
-					int wHead = StaticSystem.StrToInt(Params[1]);
-					int wTrue = wHead - 1;
-					if (wTrue < 0 || wTrue >= rsd.messages.Count)
+					int MessageNumber = StaticSystem.StrToInt(Params[1]);
+					int arrIndex = MessageNumber - 1;
+					if (arrIndex < 0 || arrIndex >= rsd.messages.Count)
 					{
 						return SendPOPMessage("-ERR No such message number.", rsd.acceptSocket);
 					}
-					messageData wmd = (messageData) rsd.messages[wTrue];
-					if (wmd.Deleted)
+					messageData md = (messageData) rsd.messages[arrIndex];
+					if (md.Deleted)
 					{
 						return SendPOPMessage("-ERR Message is deleted.", rsd.acceptSocket);
 					}
-					return SendPOPMessage("+OK " + wHead.ToString() + " " + wmd.Octets.ToString(), rsd.acceptSocket);
+					return SendPOPMessage("+OK " + MessageNumber.ToString() + " " + md.Octets.ToString(), rsd.acceptSocket);
 				}
 
 				// The counts exclude deleted messages, while the numbers listed below keep their
@@ -631,7 +631,7 @@ namespace ZalnoLio
 					}
 				}
 
-				// must send a line with just a period to finic (post data)
+				// must send a line with just a period to finish (post data)
 				return SendPOPMessage(".", rsd.acceptSocket);
 			}
 
@@ -644,18 +644,18 @@ namespace ZalnoLio
 				
 				if (Params.Length > 1)
 				{
-					int wHead = StaticSystem.StrToInt(Params[1]);
-					int wTrue = wHead - 1;
-					if (wTrue < 0 || wTrue >= rsd.messages.Count)
+					int MessageNumber = StaticSystem.StrToInt(Params[1]);
+					int arrIndex = MessageNumber - 1;
+					if (arrIndex < 0 || arrIndex >= rsd.messages.Count)
 					{
 						return SendPOPMessage("-ERR No such message number.", rsd.acceptSocket);
 					}
-					messageData wmd = (messageData) rsd.messages[wTrue];
-					if (wmd.Deleted)
+					messageData md = (messageData) rsd.messages[arrIndex];
+					if (md.Deleted)
 					{
 						return SendPOPMessage("-ERR Message is deleted.", rsd.acceptSocket);
 					}
-					return SendPOPMessage("+OK " + wHead.ToString() + " " + wmd.GetUIDL(), rsd.acceptSocket);
+					return SendPOPMessage("+OK " + MessageNumber.ToString() + " " + md.GetUIDL(), rsd.acceptSocket);
 				}
 
 				if (!SendPOPMessage("+OK " + rsd.numMessages.ToString() + " messages (" + rsd.totaloctets.ToString() + " octets).", rsd.acceptSocket))
@@ -676,7 +676,7 @@ namespace ZalnoLio
 					}
 				}
 
-				// must send a line with just a period to finic (post data)
+				// must send a line with just a period to finish (post data)
 				return SendPOPMessage(".", rsd.acceptSocket);
 			}
 
