@@ -111,18 +111,18 @@ namespace ZalnoLio
             if (Received) {
                 logDirection = "R";
             }
-            string tw = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") + " " +
+            string line = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") + " " +
                 logType + "..." + logDirection + "..." + logText;
             int TryCount = 5;
             bool IsLogged = false;
             while (TryCount > 0 && !IsLogged) {
                 try {
-                    System.IO.StreamWriter of = new System.IO.StreamWriter(StaticSystem.GetCWD() + "\\" + DateTime.Today.ToString("yyyy-MM-dd") +
+                    System.IO.StreamWriter sw = new System.IO.StreamWriter(StaticSystem.GetCWD() + "\\" + DateTime.Today.ToString("yyyy-MM-dd") +
                         ".log", true);
-                    of.WriteLine(tw);
-                    of.Flush();
-                    of.Close();
-                    of = null;
+                    sw.WriteLine(line);
+                    sw.Flush();
+                    sw.Close();
+                    sw = null;
                     IsLogged = true;
                 } catch (Exception) {
                     // Couldn't open log file, wait a while and try again
@@ -163,7 +163,7 @@ namespace ZalnoLio
 
             // Listen and Accept connection
             smtpSocket.Listen(5);
-            smtpSocket.BeginAccept(new AsyncCallback(AcceptConnectionCallback.Invoke), smtpSocket);
+            smtpSocket.BeginAccept(AcceptConnectionCallback, smtpSocket);
             // Now run the thread to check for connection timeouts
             checkThread = new System.Threading.Thread(new System.Threading.ThreadStart(CheckThread));
             checkThread.Start();
@@ -510,8 +510,8 @@ namespace ZalnoLio
                             // found a filename
                             bool isinlist = false;
                             for (int i = 0; i < arrAttachments.Count; i++) {
-                                string check2 = (string)arrAttachments[i];
-                                if (System.Text.RegularExpressions.Regex.IsMatch(filename, "^" + System.Text.RegularExpressions.Regex.Escape(check2).Replace("\\*", ".*") + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) {
+                                string pattern = (string)arrAttachments[i];
+                                if (System.Text.RegularExpressions.Regex.IsMatch(filename, "^" + System.Text.RegularExpressions.Regex.Escape(pattern).Replace("\\*", ".*") + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) {
                                     isinlist = true;
                                     i = arrAttachments.Count; // force exit of loop
                                 }
