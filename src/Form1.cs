@@ -159,23 +159,23 @@ namespace ZalnoLio
 			arrUsers = new ArrayList();
 
 			int i = 0;
-			bool EachPOP3ConnFound = false;
+			bool Finished = false;
 			string sEachPOP3Conn;
-			char[] pipeDelimiter; pipeDelimiter = new char[1]; pipeDelimiter[0] = '|';
+			char[] pipeDelimiter = { '|' };
 			POP3Connection NewPOP3Connection;
 			string[] sValues;
 			string sEachUser;
 			UserDetails NewUserDetails;
 			string[] Split;
 			int j;
-			int SelectedUser;
-			bool IsReceived;
+			int UNDAction;
+			bool OnlyListed;
 
-			while (!EachPOP3ConnFound)
+			while (!Finished)
 			{
 				sEachPOP3Conn = StaticSystem.GetRegValue("POP3Conn" + i.ToString());
 
-				if (sEachPOP3Conn == "") EachPOP3ConnFound = true;
+				if (sEachPOP3Conn == "") Finished = true;
 				else
 				{
 					NewPOP3Connection = new POP3Connection();
@@ -212,13 +212,13 @@ namespace ZalnoLio
 			cbSendImmediate.Checked = StaticSystem.StrToBool(StaticSystem.GetRegValue("SendImmediate", "T"));
 
 			i = 0;
-			EachPOP3ConnFound = false;
+			Finished = false;
 
-			while (!EachPOP3ConnFound)
+			while (!Finished)
 			{
 				sEachUser = StaticSystem.GetRegValue("User" + i.ToString());
 
-				if (sEachUser == "") EachPOP3ConnFound = true;
+				if (sEachUser == "") Finished = true;
 				else
 				{
 					NewUserDetails = new UserDetails();
@@ -241,11 +241,11 @@ namespace ZalnoLio
 				}
 			}
 
-			SelectedUser = StaticSystem.StrToInt(StaticSystem.GetRegValue("UNDAction"));
-			if (SelectedUser == 0) rbLeaveUND.Checked = true;
-			if (SelectedUser == 1) rbReturnUND.Checked = true;
-			if (SelectedUser == 2) rbDeleteUND.Checked = true;
-			if (SelectedUser == 3) rbForwardUND.Checked = true;
+			UNDAction = StaticSystem.StrToInt(StaticSystem.GetRegValue("UNDAction"));
+			if (UNDAction == 0) rbLeaveUND.Checked = true;
+			if (UNDAction == 1) rbReturnUND.Checked = true;
+			if (UNDAction == 2) rbDeleteUND.Checked = true;
+			if (UNDAction == 3) rbForwardUND.Checked = true;
 
 			LoadUsers();
 			cbForwardUNDTo.SelectedIndex = cbForwardUNDTo.FindStringExact(StaticSystem.GetRegValue("ForwardUNDTo"));
@@ -258,8 +258,8 @@ namespace ZalnoLio
 			cbAcceptInternal.Checked = StaticSystem.StrToBool(StaticSystem.GetRegValue("AccAttInternal"));
 			cbAcceptTrusted.Checked = StaticSystem.StrToBool(StaticSystem.GetRegValue("AccAttTrusted"));
 
-			IsReceived = StaticSystem.StrToBool(StaticSystem.GetRegValue("OnlyListedAttachments"));
-			if (IsReceived == true) rbAttachOnly.Checked = true; else rbAttachExcept.Checked = true;
+			OnlyListed = StaticSystem.StrToBool(StaticSystem.GetRegValue("OnlyListedAttachments"));
+			if (OnlyListed == true) rbAttachOnly.Checked = true; else rbAttachExcept.Checked = true;
 			LoadFileTypeList(lvAttachments, "attach.dat");
 
 			cbStartBoot.Checked = GetStartUp();
@@ -382,8 +382,7 @@ namespace ZalnoLio
 			for (int i = 0; i < arrUsers.Count; i++)
 			{
 				UserDetails NewUser = (UserDetails)arrUsers[i];
-				string cbValue = NewUser.Username;
-				lbUsers.Items.Add(cbValue);
+				lbUsers.Items.Add(NewUser.Username);
 				cbForwardUNDTo.Items.Add(NewUser.Username);
 			}
 
@@ -570,7 +569,7 @@ namespace ZalnoLio
 			this.gbPOP3Settings.TabIndex = 10;
 			this.gbPOP3Settings.TabStop = false;
 			this.gbPOP3Settings.Text = "SyveRia POP3 Server Settings";
-			this.gbPOP3Settings.Enter += new System.EventHandler(this.groupBox3_Enter);
+			this.gbPOP3Settings.Enter += new System.EventHandler(this.gbPOP3Settings_Enter);
 			// 
 			// label12
 			// 
@@ -1006,7 +1005,7 @@ namespace ZalnoLio
 			this.lvPOP3Servers.Size = new System.Drawing.Size(344, 144);
 			this.lvPOP3Servers.TabIndex = 12;
 			this.lvPOP3Servers.View = System.Windows.Forms.View.Details;
-			this.lvPOP3Servers.SelectedIndexChanged += new System.EventHandler(this.lvPOP3Conns_SelectedIndexChanged);
+			this.lvPOP3Servers.SelectedIndexChanged += new System.EventHandler(this.lvPOP3Servers_SelectedIndexChanged);
 			// 
 			// chPOP3Server
 			// 
@@ -1874,7 +1873,7 @@ namespace ZalnoLio
 			sendAndReceive.StopService();
 		}
 
-		private void lvPOP3Conns_SelectedIndexChanged(object sender, System.EventArgs e)
+		private void lvPOP3Servers_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			if (lvPOP3Servers.SelectedIndices.Count > 0)
 			{
@@ -2074,15 +2073,13 @@ namespace ZalnoLio
 			}
 
 			StaticSystem.DeleteRegValue("User" + i.ToString());
-			int SelectedUser;
+			int UNDAction = 0;
+			if (rbReturnUND.Checked == true) UNDAction = 1;
+			if (rbDeleteUND.Checked == true) UNDAction = 2;
+			if (rbForwardUND.Checked == true) UNDAction = 3;
+			StaticSystem.SetRegValue("UNDAction", UNDAction.ToString());
 
-			SelectedUser = 0;
-			if (rbReturnUND.Checked == true) SelectedUser = 1;
-			if (rbDeleteUND.Checked == true) SelectedUser = 2;
-			if (rbForwardUND.Checked == true) SelectedUser = 3;
-			StaticSystem.SetRegValue("UNDAction", SelectedUser.ToString());
-
-			SelectedUser = cbForwardUNDTo.SelectedIndex;
+			int SelectedUser = cbForwardUNDTo.SelectedIndex;
 			if (SelectedUser > -1)
 				StaticSystem.SetRegValue("ForwardUNDTo", (string)cbForwardUNDTo.Items[SelectedUser]);
 			else
@@ -2110,7 +2107,7 @@ namespace ZalnoLio
 			SendAndReceive.ReceiveEmail();
 		}
 
-		private void groupBox3_Enter(object sender, System.EventArgs e)
+		private void gbPOP3Settings_Enter(object sender, System.EventArgs e)
 		{
 		
 		}
@@ -2122,9 +2119,9 @@ namespace ZalnoLio
 
 		private void UpdateSMTPServerTab()
 		{
-			bool UseIIS = rbUseCWMESMTP.Checked;
+			bool UseCWMESMTP = rbUseCWMESMTP.Checked;
 
-			gbCWMESMTP.Enabled = UseIIS;
+			gbCWMESMTP.Enabled = UseCWMESMTP;
 		}
 
 		private void rbUseCWMESMTP_CheckedChanged(object sender, System.EventArgs e)
@@ -2238,7 +2235,6 @@ namespace ZalnoLio
 				ListViewItem NewItem = new ListViewItem(objPickFileType.FileTypeChosen, 0);
 				NewItem.SubItems.Add(objPickFileType.FileTypeDescription);
 				lvAttachments.Items.Add(NewItem);
-				int NewIndex = lvAttachments.Items.IndexOf(NewItem);
 			}
 		}
 
