@@ -528,7 +528,7 @@ namespace ZalnoLio
 				return SendPOPMessage("+OK Mailbox locked and ready - "+rsd.user.Username+" has "+rsd.numMessages.ToString()+" message(s) ("+rsd.totaloctets.ToString()+").", rsd.acceptSocket);
 			}
 
-			if (cmd == "TOP")	// get first x lines of message y
+			if (cmd == "TOP")	// get the headers and first y lines of message x
 			{
 				if (!rsd.IsLoggedIn)
 				{
@@ -635,7 +635,7 @@ namespace ZalnoLio
 				return SendPOPMessage(".", rsd.acceptSocket);
 			}
 
-			if (cmd == "UIDL")	// gets details of messages
+			if (cmd == "UIDL")	// gets unique ids of messages
 			{
 				if (!rsd.IsLoggedIn)
 				{
@@ -680,7 +680,7 @@ namespace ZalnoLio
 				return SendPOPMessage(".", rsd.acceptSocket);
 			}
 
-			if (cmd == "STAT")	// gets details of messages
+			if (cmd == "STAT")	// gets count and size of messages
 			{
 				if (!rsd.IsLoggedIn)
 				{
@@ -772,7 +772,7 @@ namespace ZalnoLio
 				return SendPOPMessage("+OK Message deleted.", rsd.acceptSocket);
 			}
 			
-			if (cmd == "NOOP")	// response from no operation...?
+			if (cmd == "NOOP")	// no operation
 			{
 				return SendPOPMessage("+OK", rsd.acceptSocket);
 			}
